@@ -524,7 +524,7 @@ class ISO_13239
 
     private void InitISO_13239()
     {
-        InitCustom(16, 0x8408, true, true, 0xFFFF, 0xFFFF);
+        InitCustom(16, 0x8408, false, false, 0xFFFF, 0xFFFF);
     }
 
     /// <summary>

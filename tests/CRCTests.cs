@@ -36,6 +36,12 @@ public class CRCTests
         Assert.Equal(expected, Feed(c));
     }
 
+    [Fact]
+    public void Iso13239()
+    {
+        Assert.Equal(0x906Eu, Feed(new CRC(CRC.CRCalgorithm.CRC16_ISO_13239)));
+    }
+
     [Theory]
     [InlineData(1, 0x1021u, 0u, 0xE5CCu)]
     [InlineData(2, 0x1021u, 0u, 0x29B1u)]
