@@ -22,7 +22,7 @@ public class CRCTests
         Assert.Equal(0xCBF43926u, Feed(new CRC()));
     }
 
-    // Plain engine with and without reflection, CRC_CCITT engine with and without reflection
+    // Plain engine unreflected at widths 16 and 24, CRC_CCITT engine with and without reflection; Init resets a used object
     [Theory]
     [InlineData(CRC.CRCalgorithm.CRC16_ccitt_29B1, 0x29B1u)]
     [InlineData(CRC.CRCalgorithm.CRC24, 0x21CF02u)]
