@@ -422,7 +422,7 @@ public class CRC
     {
         uint res;
         FileStream stream = new FileStream(FileName, FileMode.Open, FileAccess.Read);
-        BinaryReader binaryReader = new BinaryReader((Stream)stream);
+        BinaryReader binaryReader = new BinaryReader(stream);
         res = GetStreamCrc(binaryReader);
         stream.Close();
         binaryReader.Close();
@@ -572,7 +572,7 @@ class ISO_13239
         {
             ch = (byte)crcReflect(ch, 8);
         }
-        cm_reg ^= (uint)ch;
+        cm_reg ^= ch;
         for (int t = 0; t < 8; t++)
         {
             if ((cm_reg & 1) != 0)
