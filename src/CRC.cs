@@ -735,7 +735,7 @@ class CRC_CCITT
     }
 
 
-    private uint OneByte(uint startcrc, byte b, int width)
+    private uint OneByte(uint startcrc, byte b, int bits)
     {
         uint hibit = Bitmask(this._width - 1);
 
@@ -746,11 +746,11 @@ class CRC_CCITT
             data = Reflect(data, 8);
         }
 
-        for (int i = 0; i < width; i++)
+        for (int i = 0; i < bits; i++)
         {
             uint ch = (startcrc & hibit);
             startcrc <<= 1;
-            uint bit = data & Bitmask(width - 1 - i);
+            uint bit = data & Bitmask(bits - 1 - i);
             if (bit != 0)
                 bit = 1;
             startcrc |= bit;
